@@ -24,7 +24,7 @@ class VS2005ToolBox
             IxdatorTabName = "Quick Objects";
 
         // The tab is found or created here, so constructing this class can add a new toolbox tab.
-        toolBox = (ToolBox) dte.Windows.Item(EnvDTE80.WindowKinds.vsWindowKindToolbox).Object;	
+        toolBox = (ToolBox) dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox).Object;	
         targetTab = getTargetTab();		
     }
     public void addControl(string name, string location)
