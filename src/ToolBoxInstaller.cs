@@ -75,7 +75,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
     {
         // Starts a new Visual Studio 2005 instance. Only the name of the temp file is used, so the
         // solution goes in the temp folder under that name without its extension.
-        DTE instance = (DTE) Activator.CreateInstance(Type.GetTypeFromProgID("VisualStudio.DTE.8.0"), true);
+        DTE instance = (DTE) Microsoft.VisualBasic.Interaction.CreateObject("VisualStudio.DTE.8.0", "");
         string withoutExtension = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
         string solutionName = string.Format("{0}{1}", (object) Path.GetTempPath(), (object) withoutExtension);
         Solution2 solution2 = instance.Solution as Solution2;
