@@ -44,12 +44,12 @@ class VS2005ToolBox
             // Errors are shown but not rethrown, so the caller moves on to the next component.
             MessageBox.Show(err.Message);
         }
-
-        ((Solution)dte.Solution).Close(false);
     }
     public void cleanUp()
     {
         DTE threadDTE = dte;
+        // Init's solution is closed at the end, so every add has its open project.
+        ((Solution)threadDTE.Solution).Close(false);
     }
     public void clearTab()
     {

@@ -23,7 +23,7 @@ namespace VisualStudioStandIn
         ToolboxWindow toolbox = new ToolboxWindow();
 
         public Windows Windows { get { return (Windows) Proxy.Wrap(toolbox); } }
-        public Solution Solution { get { return (Solution) Proxy.Wrap(new OpenSolution()); } }
+        public Solution Solution { get { return (Solution) Proxy.Wrap(toolbox.Solution); } }
 
         public void ExecuteCommand(string CommandName, string CommandArgs)
         {
@@ -82,6 +82,7 @@ namespace VisualStudioStandIn
     {
         string file = Path.Combine(Path.GetDirectoryName(typeof(ToolboxWindow).Assembly.Location), "toolbox.txt");
         public List<Tab> Tabs = new List<Tab>();
+        public OpenSolution Solution = new OpenSolution();
 
         public ToolboxWindow()
         {
@@ -166,7 +167,10 @@ namespace VisualStudioStandIn
         public TabItem Add(string name, object data, vsToolBoxItemFormat format)
         {
             // Adds an item for each public toolbox component in the assembly at the path, named by
-            // its class. A path that can't be loaded throws.
+            // its class. A path that can't be loaded throws. The installer opens a project before it
+            // adds components (see its Init), and the stand-in refuses them while none is open.
+            if (!Toolbox.Solution.HasProject)
+                throw new InvalidOperationException("No project is open.");
             TabItem added = null;
             foreach (Type type in Assembly.LoadFrom((string) data).GetExportedTypes())
             {
@@ -219,6 +223,8 @@ namespace VisualStudioStandIn
     /// </summary>
     public class OpenSolution
     {
+        public bool HasProject;
+
         public string GetProjectTemplate(string templateName, string language)
         {
             return Path.Combine(language, templateName);
@@ -226,11 +232,13 @@ namespace VisualStudioStandIn
 
         public object AddFromTemplate(string fileName, string destination, string projectName, bool exclusive)
         {
+            HasProject = true;
             return null;
         }
 
         public void Close(bool saveFirst)
         {
+            HasProject = false;
         }
     }
 
