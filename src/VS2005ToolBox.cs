@@ -115,6 +115,8 @@ class VS2005ToolBox
             {
                 item.Select();
                 item.Delete();
+                // The next item has moved to this index.
+                lcv--;
             }
         }
     }
