@@ -32,7 +32,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
 
     private void AddToToolBox()
     {
-        VS2005ToolBox toolBox = (VS2005ToolBox) null;
+        VS2005ToolBox toolBox = null;
         try
         {
             toolBox = new VS2005ToolBox(this.Dte, this.IxdatorTabName);
@@ -77,7 +77,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
         // solution goes in the temp folder under that name without its extension.
         DTE instance = (DTE) Microsoft.VisualBasic.Interaction.CreateObject("VisualStudio.DTE.8.0", "");
         string withoutExtension = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
-        string solutionName = string.Format("{0}{1}", (object) Path.GetTempPath(), (object) withoutExtension);
+        string solutionName = string.Format("{0}{1}", Path.GetTempPath(), withoutExtension);
         Solution2 solution2 = instance.Solution as Solution2;
         string str = solution2.GetProjectTemplate("WindowsApplication.zip", "CSharp");
         // Adds a project from the C# WindowsApplication template, so the instance has an open
@@ -121,7 +121,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
         finally
         {
             if (writer != null)
-                ((IDisposable) writer).Dispose();
+                writer.Dispose();
         }
     }
 
@@ -135,7 +135,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
         Ixdator.Installation.IMessageFilter oldFilter;
         // Registered before Init, so the calls made while Visual Studio starts also go through the
         // filter.
-        CoRegisterMessageFilter((Ixdator.Installation.IMessageFilter) toolBoxInstaller, out oldFilter);
+        CoRegisterMessageFilter(toolBoxInstaller, out oldFilter);
         try
         {
             try
@@ -150,7 +150,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
                     toolBoxInstaller.Install();
                 else if (lower.ToLower() == "/uninstall" || lower.ToLower() == "/u")
                 {
-                    toolBoxInstaller.Uninstall((IDictionary) null);
+                    toolBoxInstaller.Uninstall(null);
                 }
                 else
                 {
@@ -181,7 +181,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
 
     private void RemoveFromToolBox()
     {
-        VS2005ToolBox toolBox = (VS2005ToolBox) null;
+        VS2005ToolBox toolBox = null;
         try
         {
             toolBox = new VS2005ToolBox(this.Dte, this.IxdatorTabName);
@@ -211,7 +211,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
     public void Revoke()
     {
         Ixdator.Installation.IMessageFilter oldFilter;
-        CoRegisterMessageFilter((Ixdator.Installation.IMessageFilter) null, out oldFilter);
+        CoRegisterMessageFilter(null, out oldFilter);
     }
 
     public static void ShowUsage()

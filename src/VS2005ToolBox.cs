@@ -125,7 +125,7 @@ class VS2005ToolBox
         // Names are purged in array order. An empty array does nothing.
         for (int lcv = 0; lcv < controlNames.Length; lcv++)
         {
-            string controlName = (string)controlNames[lcv];
+            string controlName = controlNames[lcv];
 
             purgeControl(controlName);
         }
