@@ -43,8 +43,7 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
             {
                 ComponentInfo component = (ComponentInfo) this.config.Components[index];
                 toolBox.purgeControls(component.Controls);
-                string path = component.AssemblyPath;
-                toolBox.addControl(component.Assembly, path);
+                toolBox.addControl(component.Assembly, component.AssemblyPath);
             }
         }
         catch (Exception e)

@@ -37,7 +37,7 @@ class VS2005ToolBox
         //add the control
         try
         {
-            ToolBoxItem x = targetTab.ToolBoxItems.Add(name, location, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+            targetTab.ToolBoxItems.Add(name, location, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
         }
         catch(Exception err)
         {
@@ -47,9 +47,8 @@ class VS2005ToolBox
     }
     public void cleanUp()
     {
-        DTE threadDTE = dte;
         // Init's solution is closed at the end, so every add has its open project.
-        ((Solution)threadDTE.Solution).Close(false);
+        dte.Solution.Close(false);
     }
     public void clearTab()
     {
