@@ -78,10 +78,10 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
         string withoutExtension = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
         string solutionName = string.Format("{0}{1}", Path.GetTempPath(), withoutExtension);
         Solution2 solution2 = instance.Solution as Solution2;
-        string str = solution2.GetProjectTemplate("WindowsApplication.zip", "CSharp");
+        string templatePath = solution2.GetProjectTemplate("WindowsApplication.zip", "CSharp");
         // Adds a project from the C# WindowsApplication template, so the instance has an open
         // project while the toolbox is changed.
-        solution2.AddFromTemplate(str, solutionName, "dummyproj", false);
+        solution2.AddFromTemplate(templatePath, solutionName, "dummyproj", false);
         return instance;
     }
 
@@ -127,9 +127,9 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
     [STAThread]
     public static void Main(string[] arguments)
     {
-        string component1 = "components.config";
+        string configFileName = "components.config";
         string toolBoxName = "Quick Objects";
-        ComponentConfiguration config = ComponentConfiguration.FromFile(component1, Application.StartupPath);
+        ComponentConfiguration config = ComponentConfiguration.FromFile(configFileName, Application.StartupPath);
         ToolBoxInstaller toolBoxInstaller = new ToolBoxInstaller(config, toolBoxName);
         Ixdator.Installation.IMessageFilter oldFilter;
         // Registered before Init, so the calls made while Visual Studio starts also go through the
@@ -140,14 +140,14 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
             try
             {
                 toolBoxInstaller.Dte = ToolBoxInstaller.Init();
-                string lower = string.Empty;
+                string argument = string.Empty;
                 if (arguments.Length > 0)
-                    lower = arguments[0];
+                    argument = arguments[0];
                 // Arguments are matched case-insensitively. No argument means install, and Init
                 // has already started Visual Studio even when only usage is shown.
-                if (string.IsNullOrEmpty(lower) || lower.ToLower() == "/install" || lower.ToLower() == "/i")
+                if (string.IsNullOrEmpty(argument) || argument.ToLower() == "/install" || argument.ToLower() == "/i")
                     toolBoxInstaller.Install();
-                else if (lower.ToLower() == "/uninstall" || lower.ToLower() == "/u")
+                else if (argument.ToLower() == "/uninstall" || argument.ToLower() == "/u")
                 {
                     toolBoxInstaller.Uninstall(null);
                 }
@@ -233,17 +233,17 @@ class ToolBoxInstaller: Ixdator.Installation.IMessageFilter
 
     private bool VStudioRunning()
     {
-        bool flag = false;
+        bool running = false;
         try
         {
             // Any registered instance other than our own counts as running. When none is
             // registered, GetActiveObject throws and the result is false.
             if (Marshal.GetActiveObject("VisualStudio.DTE.8.0") != this.Dte)
-                flag = true;
+                running = true;
         }
         catch (Exception)
         {
         }
-        return flag;
+        return running;
     }
 }
