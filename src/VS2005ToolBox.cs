@@ -1,6 +1,5 @@
 using System;
 using EnvDTE;
-using EnvDTE80;
 using System.Windows.Forms;
 
 /// <summary>
